@@ -13,7 +13,7 @@ namespace SMSPROCESS.Classes
         {
             try
             {
-                string pUrl = "http://www.renbevik.example/RenbevikSfrnet.xml";
+                string pUrl = System.Configuration.ConfigurationManager.AppSettings["ServerListUrl"];
                 WebClient wc = new WebClient();
                 Stream strWC = wc.OpenRead(pUrl);
                 StreamReader srWC = new StreamReader(strWC);
