@@ -1,0 +1,14 @@
+// Stand-in A for the server-list web host: answers every request with the server-list XML file
+// (RenbevikSfrnet.xml, whose <Alan1> and <Alan2> lead to stand-in B).
+using System.IO;
+
+namespace Stubs
+{
+    static class ServerList
+    {
+        public static void Start(string prefix, string file)
+        {
+            Program.Serve(prefix, (path, body) => File.ReadAllText(file));
+        }
+    }
+}
