@@ -141,15 +141,17 @@ namespace Stubs
                 long rows = 0;
                 if (reader.FieldCount > 0)
                 {
-                    var types = new string[reader.FieldCount];
+                    // Each column's TDS type, from the table's declared type: BITN, INTN or NVARCHAR.
+                    var types = new byte[reader.FieldCount];
                     r.WriteByte(0x81); Short(r, reader.FieldCount);
                     for (int i = 0; i < types.Length; i++)
                     {
-                        types[i] = reader.GetDataTypeName(i).ToUpperInvariant();
-                        r.Write(new byte[] { 0, 0, 0, 0, 0x01, 0x00 });
-                        if (types[i].StartsWith("BIT")) r.Write(new byte[] { 0x68, 1 });
-                        else if (types[i].Contains("INT")) r.Write(new byte[] { 0x26, 4 });
-                        else { r.Write(new byte[] { 0xE7, 0x40, 0x1F }); r.Write(Collation); }
+                        string declared = reader.GetDataTypeName(i).ToUpperInvariant();
+                        types[i] = declared.StartsWith("BIT") ? (byte)0x68 : declared.Contains("INT") ? (byte)0x26 : (byte)0xE7;
+                        r.Write(new byte[] { 0, 0, 0, 0, 0x01, 0x00, types[i] });
+                        if (types[i] == 0x68) r.WriteByte(1);
+                        else if (types[i] == 0x26) r.WriteByte(4);
+                        else { r.Write(new byte[] { 0x40, 0x1F }); r.Write(Collation); }
                         byte[] name = Encoding.Unicode.GetBytes(reader.GetName(i));
                         r.WriteByte((byte)(name.Length / 2)); r.Write(name);
                     }
@@ -159,8 +161,8 @@ namespace Stubs
                         for (int i = 0; i < types.Length; i++)
                         {
                             bool nul = reader.IsDBNull(i);
-                            if (types[i].StartsWith("BIT")) { r.WriteByte((byte)(nul ? 0 : 1)); if (!nul) r.WriteByte((byte)(reader.GetInt64(i) != 0 ? 1 : 0)); }
-                            else if (types[i].Contains("INT")) { r.WriteByte((byte)(nul ? 0 : 4)); if (!nul) r.Write(BitConverter.GetBytes(reader.GetInt32(i))); }
+                            if (types[i] == 0x68) { r.WriteByte((byte)(nul ? 0 : 1)); if (!nul) r.WriteByte((byte)(reader.GetInt64(i) != 0 ? 1 : 0)); }
+                            else if (types[i] == 0x26) { r.WriteByte((byte)(nul ? 0 : 4)); if (!nul) r.Write(BitConverter.GetBytes(reader.GetInt32(i))); }
                             else if (nul) Short(r, 0xFFFF);
                             else { byte[] v = Encoding.Unicode.GetBytes(reader.GetString(i)); Short(r, v.Length); r.Write(v); }
                         }
