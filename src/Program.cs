@@ -205,7 +205,7 @@ namespace SMSPROCESS
                         // Kontör bilgisi alımı
                         string skredi = s.SorguKontor(sCustUser, sCustPass);
 
-                        if (string.IsNullOrEmpty(skredi))
+                        if (string.IsNullOrEmpty(skredi) || (skredi != "20" && skredi != "23" && skredi.Substring(0, 1) != "$"))
                         {
                             MessageBox.Show("Kontör bilgisi bulunamadı.");
                             if (File.Exists("SmsOrjinator.txt"))
@@ -414,7 +414,7 @@ namespace SMSPROCESS
                                     {
                                         if (sarray[i].Length >= 10)
                                         {
-                                            if (string.IsNullOrEmpty(result))
+                                            if (result == "Kara listeye kaydedilmis numara bulunamadi")
                                             {
                                                 result = "Bu numara kara listede yok";
                                             }

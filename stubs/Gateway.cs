@@ -57,12 +57,12 @@ namespace Stubs
             {
                 case "smsorig":
                     return string.Join("\t", a.Originator, a.CustomerName, a.Password, a.ProgramUser, a.ProgramPassword);
-                case "smskredi":
-                    return "$" + a.Credit + ".0";
             }
             if (!a.Activated) return "30";
             switch (service)
             {
+                case "smskredi":
+                    return "$" + a.Credit + ".0";
                 case "smspack":
                     return Send(a, root);
                 case "smsrapor":

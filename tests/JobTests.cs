@@ -71,9 +71,9 @@ namespace Tests
         }
 
         [Fact]
-        public void Mode1_WrongPasswordOrPasifFirm_BoxThenHata()
+        public void Mode1_WrongPasswordPasifFirmOrCreditCode30_BoxThenHata()
         {
-            foreach (var (user, pass) in new[] { ("demo", "yanlis"), ("pasif", "pasif123") })
+            foreach (var (user, pass) in new[] { ("demo", "yanlis"), ("pasif", "pasif123"), ("yeni", "yeni123") })
             {
                 var (lines, box) = sms.Run("SmsOrjinator.txt", null, "1", user, pass);
                 Assert.True(box);
@@ -95,7 +95,7 @@ namespace Tests
         [Fact]
         public void Mode4_NotOnBlacklistOrWrongPassword_SentenceWithoutBox()
         {
-            foreach (var (pass, sentence) in new[] { ("demo123", "Kara listeye kaydedilmis numara bulunamadi"), ("yanlis", "Kullanici adi ya da parolaniz hatali.") })
+            foreach (var (pass, sentence) in new[] { ("demo123", "Bu numara kara listede yok"), ("yanlis", "Kullanici adi ya da parolaniz hatali.") })
             {
                 var (lines, box) = sms.Run("SmsKaraliste.txt", null, "4", "demo", pass, "905551234567");
                 Assert.False(box);

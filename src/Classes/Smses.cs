@@ -57,7 +57,7 @@ namespace SMSPROCESS.Classes
             public static string rapor(string ka, string parola, long id)
             {
                 string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
-                    "<smsrapor ka=\"" + ka + "\" pwd=\"" + parola + "\" id=\"" + id + "\" />";
+                    "<smsrapor ka=\"" + xmlEncode(ka) + "\" pwd=\"" + xmlEncode(parola) + "\" id=\"" + id + "\" />";
 
                 WebClient wc = new WebClient();
                 wc.Headers.Add("Content-Type", "text/xml; charset=UTF-8");
@@ -70,7 +70,7 @@ namespace SMSPROCESS.Classes
             {
                 return xmlEncode(d.ToString("yyyy-MM-dd HH:mm"));
             }
-            private static string xmlEncode(string s)
+            internal static string xmlEncode(string s)
             {
                 s = s.Replace("&", "&amp;");
                 s = s.Replace("<", "&lt;");
@@ -234,7 +234,7 @@ namespace SMSPROCESS.Classes
                 CustPass = custpass;
                 string xml =
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
-                "<smsorig ka=\"" + CustUser + "\" pwd=\"" + CustPass + "\" />";
+                "<smsorig ka=\"" + SMSPaketi.xmlEncode(CustUser) + "\" pwd=\"" + SMSPaketi.xmlEncode(CustPass) + "\" />";
 
                 WebClient wc = new WebClient();
                 string s = xml;
@@ -259,7 +259,7 @@ namespace SMSPROCESS.Classes
                 CustPass = custpass;
                 string xml =
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
-                "<smskredi ka=\"" + CustUser + "\" pwd=\"" + CustPass + "\" />";
+                "<smskredi ka=\"" + SMSPaketi.xmlEncode(CustUser) + "\" pwd=\"" + SMSPaketi.xmlEncode(CustPass) + "\" />";
 
                 WebClient wc = new WebClient();
                 string s = xml;
@@ -285,7 +285,7 @@ namespace SMSPROCESS.Classes
 
                 string xml =
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
-                "<smsrapor ka=\"" + custuser + "\" pwd=\"" + custpass + "\" id=\"" + id + "\" />";
+                "<smsrapor ka=\"" + SMSPaketi.xmlEncode(custuser) + "\" pwd=\"" + SMSPaketi.xmlEncode(custpass) + "\" id=\"" + SMSPaketi.xmlEncode(id) + "\" />";
 
                 WebClient wc = new WebClient();
                 string s = xml;
@@ -311,7 +311,7 @@ namespace SMSPROCESS.Classes
 
                 string xml =
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
-                "<blacklist ka=\"" + custuser + "\" pwd=\"" + custpass + "\" />";
+                "<blacklist ka=\"" + SMSPaketi.xmlEncode(custuser) + "\" pwd=\"" + SMSPaketi.xmlEncode(custpass) + "\" />";
 
                 WebClient wc = new WebClient();
                 string s = xml;
