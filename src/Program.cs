@@ -133,7 +133,7 @@ namespace SMSPROCESS
                         #region Orjinatör data
 
                         string[] sarray = null;
-                        sarray = sorg.Split(Convert.ToChar("\t"));
+                        sarray = sorg.Split('\t');
                         if (sarray.Length > 0)
                         {
                             if (!string.IsNullOrEmpty(sarray[0]))
@@ -306,10 +306,9 @@ namespace SMSPROCESS
                         }
                         if (s.Success)
                         {
-                            string sProcessNo = s.ProcessNo;
                             TextWriter tw = new StreamWriter("SmsSend.txt");
                             tw.WriteLine(Boolean.TrueString);
-                            tw.WriteLine(sProcessNo);
+                            tw.WriteLine(s.ProcessNo);
                             tw.WriteLine(s.ContorCount);
                             tw.Flush();
                             tw.Close();
@@ -355,7 +354,7 @@ namespace SMSPROCESS
                             else
                             {
                                 string[] sarray = null;
-                                sarray = result.Split(Convert.ToChar("\n"));
+                                sarray = result.Split('\n');
 
                                 for (int i = 0; i < sarray.Length; i++)
                                 {
@@ -408,7 +407,7 @@ namespace SMSPROCESS
                                 {
                                     // Number check
                                     string[] sarray = null;
-                                    sarray = res.Split(Convert.ToChar("\n"));
+                                    sarray = res.Split('\n');
 
                                     for (int i = 0; i < sarray.Length; i++)
                                     {

@@ -237,9 +237,8 @@ namespace SMSPROCESS.Classes
                 "<smsorig ka=\"" + SMSPaketi.xmlEncode(CustUser) + "\" pwd=\"" + SMSPaketi.xmlEncode(CustPass) + "\" />";
 
                 WebClient wc = new WebClient();
-                string s = xml;
                 wc.Headers.Add("Content-Type", "text/xml; charset=UTF-8");
-                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(s);
+                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(xml);
                 byte[] d2 = wc.UploadData(Services.SMSSORGU, "POST", d1);
                 string result = System.Text.Encoding.UTF8.GetString(d2);
 
@@ -262,9 +261,8 @@ namespace SMSPROCESS.Classes
                 "<smskredi ka=\"" + SMSPaketi.xmlEncode(CustUser) + "\" pwd=\"" + SMSPaketi.xmlEncode(CustPass) + "\" />";
 
                 WebClient wc = new WebClient();
-                string s = xml;
                 wc.Headers.Add("Content-Type", "text/xml; charset=UTF-8");
-                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(s);
+                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(xml);
                 byte[] d2 = wc.UploadData(Services.SMSSORGUKONTOR, "POST", d1);
                 string result = System.Text.Encoding.UTF8.GetString(d2);
                 
@@ -288,9 +286,8 @@ namespace SMSPROCESS.Classes
                 "<smsrapor ka=\"" + SMSPaketi.xmlEncode(custuser) + "\" pwd=\"" + SMSPaketi.xmlEncode(custpass) + "\" id=\"" + SMSPaketi.xmlEncode(id) + "\" />";
 
                 WebClient wc = new WebClient();
-                string s = xml;
                 wc.Headers.Add("Content-Type", "text/xml; charset=UTF-8");
-                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(s);
+                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(xml);
                 byte[] d2 = wc.UploadData(Services.SMSRAPOR, "POST", d1);
                 string result = System.Text.Encoding.UTF8.GetString(d2);
                 
@@ -314,9 +311,8 @@ namespace SMSPROCESS.Classes
                 "<blacklist ka=\"" + SMSPaketi.xmlEncode(custuser) + "\" pwd=\"" + SMSPaketi.xmlEncode(custpass) + "\" />";
 
                 WebClient wc = new WebClient();
-                string s = xml;
                 wc.Headers.Add("Content-Type", "text/xml; charset=UTF-8");
-                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(s);
+                byte[] d1 = System.Text.Encoding.UTF8.GetBytes(xml);
                 byte[] d2 = wc.UploadData(Services.SMSKARALISTE, "POST", d1);
                 string result = System.Text.Encoding.UTF8.GetString(d2);
 
