@@ -1,4 +1,4 @@
-// Stand-in C for the SMS gateway: five XML-over-HTTP services (smsorig, smskredi, smspack,
+// Stand-in for the SMS gateway: five XML-over-HTTP services (smsorig, smskredi, smspack,
 // smsrapor, blacklist), each at the path of its root element, on the accounts of accounts.txt.
 // Credit spent and packages sent are kept in memory while the stand-in runs.
 using System;

@@ -1,5 +1,5 @@
 // Starts the three stand-ins for SMSPROCESS's outside servers, on 127.0.0.1 only:
-// A the server-list web host (port 8780), B SQL Server (port 14330), C the SMS gateway (port 8781).
+// the server-list web host (port 8780), SQL Server (port 14330) and the SMS gateway (port 8781).
 using System;
 using System.IO;
 using System.Net;
@@ -17,7 +17,7 @@ namespace Stubs
             ServerList.Start("http://127.0.0.1:8780/", Path.Combine(dir, "RenbevikSfrnet.xml"));
             SqlServer.Start(14330, File.ReadAllText(Path.Combine(dir, "schema.sql")) + File.ReadAllText(Path.Combine(dir, "seed.sql")));
             Gateway.Start("http://127.0.0.1:8781/", Path.Combine(dir, "accounts.txt"));
-            Console.WriteLine("Stand-ins ready: A http://127.0.0.1:8780/RenbevikSfrnet.xml, B 127.0.0.1,14330, C http://127.0.0.1:8781/");
+            Console.WriteLine("Stand-ins ready: server list http://127.0.0.1:8780/RenbevikSfrnet.xml, SQL Server 127.0.0.1,14330, gateway http://127.0.0.1:8781/");
             Thread.Sleep(Timeout.Infinite);
         }
 

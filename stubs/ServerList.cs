@@ -1,5 +1,5 @@
-// Stand-in A for the server-list web host: answers every request with the server-list XML file
-// (RenbevikSfrnet.xml, whose <Alan1> and <Alan2> lead to stand-in B).
+// Stand-in for the server-list web host: answers every request with the server-list XML file
+// (RenbevikSfrnet.xml, whose <Alan1> and <Alan2> lead to the SQL Server stand-in).
 using System.IO;
 
 namespace Stubs

@@ -1,4 +1,4 @@
-// Stand-in B for SQL Server: the part of TDS 7.4 that System.Data.SqlClient uses (PRELOGIN without
+// Stand-in for SQL Server: the part of TDS 7.4 that System.Data.SqlClient uses (PRELOGIN without
 // encryption, LOGIN7, SQL batch, sp_executesql RPC with NVARCHAR parameters). Every statement is
 // run on one in-memory SQLite database, shared by all connections and made at start from
 // sql/schema.sql and seed.sql. Results go back as NVARCHAR, INTN and BITN columns.

@@ -1,4 +1,4 @@
--- Stand-in data: the gateway's five services (stand-in C) and the firms' SMS permission.
+-- Stand-in data: the gateway's five services (the gateway stand-in) and the firms' SMS permission.
 INSERT INTO Services (Servicename, Url) VALUES ('MUTLUSMSSORGUORJ', 'http://127.0.0.1:8781/smsorig');
 INSERT INTO Services (Servicename, Url) VALUES ('MUTLUSMSSORGUKONTOR', 'http://127.0.0.1:8781/smskredi');
 INSERT INTO Services (Servicename, Url) VALUES ('MUTLUSMSSEND', 'http://127.0.0.1:8781/smspack');

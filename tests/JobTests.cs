@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The jobs of ../shared/JOBS.md, checked against what the stand-ins hold (stubs/accounts.txt, stubs/seed.sql).
+    // Each mode of SMSPROCESS.exe, checked against what the stand-ins hold (stubs/accounts.txt, stubs/seed.sql).
     public class JobTests : IClassFixture<SmsProcess>
     {
         const string TwoMessages = "<NewDataSet>"
@@ -37,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job1_WritesOriginatorAndCredit()
+        public async Task Mode1_WritesOriginatorAndCredit()
         {
             var (lines, box) = sms.Run("SmsOrjinator.txt", null, "1", "demo", "demo123");
             var answer = await new HttpClient().PostAsync("http://127.0.0.1:8781/smskredi",
@@ -48,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2_SendsPackageAndSpendsCredit()
+        public void Mode2_SendsPackageAndSpendsCredit()
         {
             int before = Credit();
             Assert.Matches("^[0-9]+$", Send("False", ""));
@@ -56,7 +56,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_ReportsNumbersOfPackage()
+        public void Mode3_ReportsNumbersOfPackage()
         {
             string id = Send("False", "");
             var (lines, box) = sms.Run("SmsStatus.txt", null, "3", "demo", "demo123", id);
@@ -65,7 +65,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_NumberOnBlacklist()
+        public void Mode4_NumberOnBlacklist()
         {
             Assert.Equal(new[] { "Bu numara kara listede" }, sms.Run("SmsKaraliste.txt", null, "4", "demo", "demo123", "905339998877").Lines);
         }
